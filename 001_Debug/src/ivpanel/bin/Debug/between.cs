@@ -93,7 +93,7 @@ namespace ivpanel
             Matrix Pb = H_bar * H_barH_bar.Inverse * H_barX_bar;
             this.beta = Matrix.crossprod(Pb, X_bar).Inverse * Matrix.crossprod(Pb, Y_bar);
             Matrix bufbresid = X_bar * beta;
-            Matrix bresid = Y - bufbresid;
+            Matrix bresid = Y_bar - bufbresid;
             bresvar = (bresid.Norm2() * bresid.Norm2()) / (n - k);
             this.varcoef = Matrix.crossprod(Pb, X_bar).Inverse * bresvar;
             this.std = SQRT(Matrix.Diag(varcoef));

@@ -90,8 +90,8 @@ namespace ivpanel
             Matrix Y = new Matrix(y, N);
             fx = new ivFixed(y, x, h, n, t, true);
             be = new between(y, x, h, n, t, true);
-            sigmaf = fx.sigma();
-            sigmab = be.sigma();
+            sigmaf = System.Math.Pow(fx.sigma(), 2);
+            sigmab = System.Math.Pow(be.sigma(), 2);
             sigmau = (sigmab - sigmaf) / t;
             rhomu = sigmau / (sigmau + sigmaf);
             teta = 1 - System.Math.Sqrt(sigmaf / (t * sigmau + sigmaf));
