@@ -18,11 +18,11 @@ namespace Example
             double[][] h = new double[n * t][];
             for (int r = 0; r < n * t; r++)
             {
-                double effect = r / t % 3;
+                double effect = Math.Cos(5 * (r / t));
                 double z = 2 * Math.Sin(3 * r + 1) + r % t;
                 x[r] = new[] { 0.8 * z + effect + 0.5 * Math.Cos(7 * r) };
                 h[r] = new[] { z };
-                y[r] = 1 + 2 * x[r][0] + effect + 0.3 * Math.Sin(11 * r);
+                y[r] = 1 + 2 * x[r][0] + effect + 0.6 * Math.Sin(11 * r);
             }
 
             var fx = new ivpanel.ivFixed(y, x, h, n, t, true);
@@ -44,18 +44,17 @@ namespace Example
             var ht = new ivpanel.HausmanTest(y, x, h, n, t);
             Console.WriteLine("HausmanTest {0:G6}, p-value {1:G6}, df {2}", ht.Hausman(), ht.HausPval(), ht.HDf);
 
-            // panel regressions on two regressors: x and the instrument
-            double[][] xz = x.Select((row, r) => new[] { row[0], h[r][0] }).ToArray();
-            var within = new PanelData.FixedEffect.FixedEffect(xz, y, n, t, true, true);
+            // panel regressions of y on x
+            var within = new PanelData.FixedEffect.FixedEffect(x, y, n, t, true, true);
             Print("FixedEffect within Beta", within.Beta);
             Print("FixedEffect within StandardError", within.StandardError);
             Console.WriteLine("FixedEffect within Rsquared {0:G6}, Fstat {1:G6} (p {2:G6}), Feffect {3:G6} (p {4:G6})", within.Rsquared, within.Fstat, within.fpvalue, within.Feffect, within.effpv);
 
-            var betw = new PanelData.FixedEffect.FixedEffect(xz, y, n, t, false, true);
+            var betw = new PanelData.FixedEffect.FixedEffect(x, y, n, t, false, true);
             Print("FixedEffect between Beta", betw.Beta);
             Console.WriteLine("FixedEffect between Rsquared {0:G6}, sigmae {1:G6}", betw.Rsquared, betw.sigmae);
 
-            var rand = new PanelData.RandomEffect.RandomEffect(xz, y, n, t, true);
+            var rand = new PanelData.RandomEffect.RandomEffect(x, y, n, t, true);
             Print("RandomEffect Beta", rand.Beta);
             Print("RandomEffect Tvalue", rand.Tvalue);
             Console.WriteLine("RandomEffect theta {0:G6}, Sigmau {1:G6}, Sigmav {2:G6}, Rsquared {3:G6}", rand.theta, rand.Sigmau, rand.Sigmav, rand.Rsquared);

@@ -137,6 +137,8 @@ namespace PanelData.FixedEffect
                 XQX = XQ.Inverse;
 
                 vare = scr / (N - p);
+                cor = new Correlation((FF * Xp * beta).Transpose().array[0], (FF * Y).Transpose().array[0]);
+                rsq = Math.Pow(cor.PersonCorrelation(), 2.0);
 
 
                 sce = sct - scr;
@@ -197,8 +199,8 @@ namespace PanelData.FixedEffect
         {
             get
             {
-                Matrix di = new Matrix(p, 1);
-                for (int i = 0; i < p; i++)
+                Matrix di = new Matrix(beta.Rows, 1);
+                for (int i = 0; i < beta.Rows; i++)
                 {
                     di.array[i][0] = Math.Sqrt(XQX.array[i][i] * vare);
                 }
@@ -210,8 +212,8 @@ namespace PanelData.FixedEffect
         {
             get
             {
-                Matrix se = new Matrix(p, 1);
-                for (int i = 0; i < p; i++)
+                Matrix se = new Matrix(beta.Rows, 1);
+                for (int i = 0; i < beta.Rows; i++)
                 {
                    se.array[i][0] = beta.array[i][0] / StandardError.array[i][0];
                 }
@@ -258,8 +260,8 @@ namespace PanelData.FixedEffect
             {
                 double nt = n - p;
                 Tstudent ts = new Tstudent();
-                double[] pv = new double[p];
-                for (int i = 0; i < p; i++)
+                double[] pv = new double[beta.Rows];
+                for (int i = 0; i < beta.Rows; i++)
                 {
                     pv[i] = ts.FullPValue(Tvalue.array[i][0], nt);
                 }
@@ -315,7 +317,7 @@ namespace PanelData.FixedEffect
         {
             get
             {
-                double fff = (Sse - sse) / (N - 1) / (sse / (N * T - N - p));
+                double fff = (Sse - sse) / (N - 1) / (sse / (N * T - N - p + 1));
                 return fff;
             }
         }

@@ -197,10 +197,10 @@ namespace PanelData.RandomEffect
         {
             get
             {
-                diag = new Matrix(p, p);
-                for (int i = 0; i < p; i++)
+                diag = new Matrix(beta.Rows, beta.Rows);
+                for (int i = 0; i < beta.Rows; i++)
                 {
-                    for (int j = 0; j < p; j++)
+                    for (int j = 0; j < beta.Rows; j++)
                     {
                         if (i != j) continue;
                         diag.array[i][j] = Math.Sqrt(xix.array[i][j] * sigmav);
@@ -214,10 +214,10 @@ namespace PanelData.RandomEffect
         {
             get
             {
-                diag = new Matrix(p, p);
-                for (int i = 0; i < p; i++)
+                diag = new Matrix(beta.Rows, beta.Rows);
+                for (int i = 0; i < beta.Rows; i++)
                 {
-                    for (int j = 0; j < p; j++)
+                    for (int j = 0; j < beta.Rows; j++)
                     {
                         if (i != j) continue;
                         diag.array[i][j] = Math.Sqrt(XQX.array[i][j] * sigmav);
@@ -239,10 +239,10 @@ namespace PanelData.RandomEffect
         {
             get
             {
-                Matrix tv = new Matrix(p, 1);
-                for (int i = 0; i < p; i++)
+                Matrix tv = new Matrix(beta.Rows, 1);
+                for (int i = 0; i < beta.Rows; i++)
                 {
-                    tv.array[i][0] = beta.array[i][0] * Math.Pow(diag.array[i][i], -1.0);
+                    tv.array[i][0] = beta.array[i][0] * Math.Pow(StdErr.array[i][i], -1.0);
                 }
                 return tv;
             }
@@ -254,8 +254,8 @@ namespace PanelData.RandomEffect
             {
                 double nt = n - p;
                 Tstudent ts = new Tstudent();
-                double[] pv = new double[p];
-                for (int i = 0; i < p; i++)
+                double[] pv = new double[beta.Rows];
+                for (int i = 0; i < beta.Rows; i++)
                 {
                     pv[i] = ts.FullPValue(Tvalue.array[i][0], nt);
                 }
@@ -331,10 +331,14 @@ namespace PanelData.RandomEffect
         {
             get
             {
-                Matrix se = xqre;
-                for(int i = 0; i < p-1; i++)
+                Matrix se = new Matrix(p - 1, p - 1);
+                int o = addconstant ? 1 : 0;
+                for (int i = 0; i < p - 1; i++)
                 {
-                    se.array[i][0] = xqre.array[i][0];
+                    for (int j = 0; j < p - 1; j++)
+                    {
+                        se.array[i][j] = xqre.array[i + o][j + o];
+                    }
                 }
 
                 return se;
@@ -345,10 +349,14 @@ namespace PanelData.RandomEffect
         {
             get
             {
-                Matrix se = xqfx;
+                Matrix se = new Matrix(p - 1, p - 1);
+                int o = addconstant ? 1 : 0;
                 for (int i = 0; i < p - 1; i++)
                 {
-                    se.array[i][0] = xqfx.array[i][0];
+                    for (int j = 0; j < p - 1; j++)
+                    {
+                        se.array[i][j] = xqfx.array[i + o][j + o];
+                    }
                 }
 
                 return se;
@@ -359,10 +367,10 @@ namespace PanelData.RandomEffect
         {
             get
             {
-                Matrix betr = Beta;
+                Matrix betr = new Matrix(p - 1, 1);
                 for (int i = 0; i < p - 1; i++)
                 {
-                    betr.array[i][0] = Beta.array[i][0];
+                    betr.array[i][0] = Beta.array[i + (addconstant ? 1 : 0)][0];
                 }
 
                 return betr;
@@ -373,10 +381,10 @@ namespace PanelData.RandomEffect
         {
             get
             {
-                Matrix betf = betaw;
+                Matrix betf = new Matrix(p - 1, 1);
                 for (int i = 0; i < p - 1; i++)
                 {
-                    betf.array[i][0] = betaw.array[i][0];
+                    betf.array[i][0] = betaw.array[i + (addconstant ? 1 : 0)][0];
                 }
 
                 return betf;
