@@ -143,7 +143,7 @@ namespace NRaphson
 
                       for (int j1 = 0; j1 < normal[0].Length; j1++)
                       {
-                          instead_of_diagonal[j1][i] = transp.array[j1][i] * probabilities[i];
+                          instead_of_diagonal[j1][i] = transp.array[j1][i] * probabilities[i] * (1 - probabilities[i]);
                       }
 
 

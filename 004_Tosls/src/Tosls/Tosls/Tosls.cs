@@ -107,7 +107,7 @@ namespace Tosls
             this.N = y.Length;
             this.p = x[0].Length + 1;
             this.k = h[0].Length + 1;
-            if (h.Length < x.Length)
+            if (h[0].Length < x[0].Length)
             {
                 throw new ArgumentException("le nombre d'instruments doit être égale ou supérieur au nombre de variable explicatives");
             }
@@ -190,8 +190,8 @@ namespace Tosls
         {
             get
             {
-                Matrix e = new Matrix(this.p, 1);
-                for (int i = 0; i < this.p; i++)
+                Matrix e = new Matrix(this.beta.Rows, 1);
+                for (int i = 0; i < this.beta.Rows; i++)
                 {
                     e.array[i][0] = Math.Sqrt(this.varcoef.array[i][i]);
                 }
@@ -210,8 +210,8 @@ namespace Tosls
         {
             get
             {
-                Matrix t = new Matrix(this.p, 1);
-                for (int i = 0; i < this.p; i++)
+                Matrix t = new Matrix(this.beta.Rows, 1);
+                for (int i = 0; i < this.beta.Rows; i++)
                 {
                     t.array[i][0] = this.beta.array[i][0] / this.Stderr.array[i][0];
                 }
@@ -232,9 +232,9 @@ namespace Tosls
             {
                 double df = this.N - this.p;
                 TahaStatMatrix.Distribution.Tstudent.Tstudent tstudt = new TahaStatMatrix.Distribution.Tstudent.Tstudent();
-                double[] pvaluet = new double[this.p];
+                double[] pvaluet = new double[this.beta.Rows];
 
-                for (int i = 0; i < this.p; i++)
+                for (int i = 0; i < this.beta.Rows; i++)
                 {
                     pvaluet[i] = tstudt.FullPValue(this.Tvalue.array[i][0], df);
                 }
