@@ -77,16 +77,7 @@ namespace TahaStatMatrix
                     qr[k][k] += 1.0;
                     for (int j = k + 1; j < n; j++)
                     {
-                        double s = 0.0;
-                        for (int i = k; i < m; i++)
-                        {
-                            s += qr[i][k] * qr[i][j];
-                        }
-                        s = -s / qr[k][k];
-                        for (int i = k; i < m; i++)
-                        {
-                            qr[i][j] += s * qr[i][k];
-                        }
+                        Reflect(k, qr, j);
                     }
                 }
                 rdiag[k] = -nrm;
@@ -119,16 +110,7 @@ namespace TahaStatMatrix
             {
                 for (int j = 0; j < nb; j++)
                 {
-                    double s = 0.0;
-                    for (int i = k; i < m; i++)
-                    {
-                        s += qr[i][k] * y[i][j];
-                    }
-                    s = -s / qr[k][k];
-                    for (int i = k; i < m; i++)
-                    {
-                        y[i][j] += s * qr[i][k];
-                    }
+                    Reflect(k, y, j);
                 }
             }
             // R11 z = (Q'B)[0..rank), the rest of z is 0
@@ -152,6 +134,23 @@ namespace TahaStatMatrix
                 x.array[piv[k]] = y[k];
             }
             return x;
+        }
+
+        /// <summary>
+        /// Applies the k-th Householder reflection to column j of a.
+        /// </summary>
+        private void Reflect(int k, double[][] a, int j)
+        {
+            double s = 0.0;
+            for (int i = k; i < m; i++)
+            {
+                s += qr[i][k] * a[i][j];
+            }
+            s = -s / qr[k][k];
+            for (int i = k; i < m; i++)
+            {
+                a[i][j] += s * qr[i][k];
+            }
         }
 
         public Matrix Inverse()
