@@ -91,11 +91,11 @@ namespace TahaStatMatrix.TahaDescriptiveStat
 {
     public class TahaDescriptiveStat
     {
-        private readonly double[] data;
-
+        /// <summary>
+        /// The callers hand their data to the constructor and again to each statistic.
+        /// </summary>
         public TahaDescriptiveStat(double[] data)
         {
-            this.data = data;
         }
 
         public double max(double[] values)

@@ -108,7 +108,7 @@ namespace TahaStatMatrix
 
         public static Matrix RemoveRow(Matrix m, int row)
         {
-            Matrix r = new Matrix(m.Rows - 1, m.Columns);
+            Matrix r = new Matrix(new double[m.Rows - 1][]);
             for (int i = 0; i < r.Rows; i++)
             {
                 r.array[i] = (double[])m.array[i < row ? i : i + 1].Clone();
