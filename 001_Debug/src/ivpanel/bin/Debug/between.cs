@@ -32,9 +32,9 @@ namespace ivpanel
             this.n = n;
             this.t = t;
             N = y.Length;
-            k = x[0].Length + 1;
+            k = x[0].Length + (constante ? 1 : 0);
             hk = h[0].Length + 1;
-            df = N - k;
+            df = n - k;
 
 
             jbar = Matrix.ones(t, t) / t;

@@ -34,7 +34,7 @@ namespace ivpanel
             N = y.Length;
             k = x[0].Length + 1;
             hk = h[0].Length + 1;
-            df = N - k;
+            df = N - k - n + 1;
 
 
             jbar = Matrix.ones(t, t) / t;
