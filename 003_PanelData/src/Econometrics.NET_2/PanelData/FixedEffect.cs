@@ -258,7 +258,7 @@ namespace PanelData.FixedEffect
         {
             get
             {
-                double nt = n - p;
+                double nt = within ? N * T - N - p + 1 : N - p;
                 Tstudent ts = new Tstudent();
                 double[] pv = new double[beta.Rows];
                 for (int i = 0; i < beta.Rows; i++)

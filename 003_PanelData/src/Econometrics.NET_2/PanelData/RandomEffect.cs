@@ -283,7 +283,7 @@ namespace PanelData.RandomEffect
         {
             get
             {
-                return exp * (n - p - 1.0) / (sse * p);
+                return exp * (n - p) / (sse * (p - 1.0));
             }
         }
 
