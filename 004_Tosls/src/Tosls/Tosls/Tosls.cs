@@ -1,6 +1,7 @@
 namespace Tosls
 {
     using System;
+    using System.Linq;
     using TahaStatMatrix;
 
     /// <summary>
@@ -24,7 +25,7 @@ namespace Tosls
         private int N;
 
         /// <summary>
-        /// p denote le nombre de variable explicative +1
+        /// p denote le nombre de variable explicative, +1 avec la constante
         /// </summary>
         private int p;
 
@@ -105,7 +106,7 @@ namespace Tosls
             this.y = y;
             this.n = x.Length;
             this.N = y.Length;
-            this.p = x[0].Length + 1;
+            this.p = x[0].Length + (constant ? 1 : 0);
             this.k = h[0].Length + 1;
             if (h[0].Length < x[0].Length)
             {
@@ -168,7 +169,7 @@ namespace Tosls
 
             this.varcoef = Matrix.crossprod(xth, xth).Inverse * e2;
 
-            this.sct = Matrix.crossprod(Y, Y).Norm2();
+            this.sct = Matrix.crossprod(Y, Y).Norm2() - (this.addconstant ? this.N * Math.Pow(y.Average(), 2) : 0.0);
             this.sce = this.sct - this.scr;
         }
 
