@@ -98,7 +98,7 @@ namespace ivpanel
             this.varcoef = Matrix.crossprod(Pb, X_bar).Inverse * bresvar;
             this.std = SQRT(Matrix.Diag(varcoef));
             tstat = Tvalue(this.beta, this.std);
-            pval = Pvalue(tstat, Convert.ToDouble(df));
+            pval = Pvalue(tstat, df);
             double[] y1 = new double[bufbresid.Rows];
             double[] x1 = new double[Y_bar.Rows];
             for (i1 = 0; i1 < bufbresid.Rows; i1++)

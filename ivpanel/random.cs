@@ -96,30 +96,30 @@ namespace ivpanel
             rhomu = sigmau / (sigmau + sigmaf);
             teta = 1 - System.Math.Sqrt(sigmaf / (t * sigmau + sigmaf));
             Matrix f1 = Matrix.I(N) - p * teta;
-            Matrix X_tilda = f1 * Y;
-            Matrix Y_tilda = f1 * X;
+            Matrix Y_tilda = f1 * Y;
+            Matrix X_tilda = f1 * X;
             Matrix H_tilda = f1 * H;
-            int a2 = Y_tilda.Columns;
+            int ncol = X_tilda.Columns;
             Matrix H_tildaH_tilda = Matrix.crossprod(H_tilda, H_tilda);
-            Matrix H_tildaX_tilda = Matrix.crossprod(H_tilda, Y_tilda);
+            Matrix H_tildaX_tilda = Matrix.crossprod(H_tilda, X_tilda);
             Matrix Pf = H_tilda * (H_tildaH_tilda.Inverse * H_tildaX_tilda);
-            this.beta = Matrix.crossprod(Pf, Y_tilda).Inverse * Matrix.crossprod(Pf, X_tilda);
-            Matrix bufbresid = Y_tilda * beta;
-            Matrix bresid = X_tilda - bufbresid;
-            double bresvar = (bresid.Norm2() * bresid.Norm2()) / (N - a2);
-            this.varcoef = Matrix.crossprod(Pf, Y_tilda).Inverse * bresvar;
+            this.beta = Matrix.crossprod(Pf, X_tilda).Inverse * Matrix.crossprod(Pf, Y_tilda);
+            Matrix bufbresid = X_tilda * beta;
+            Matrix bresid = Y_tilda - bufbresid;
+            double bresvar = (bresid.Norm2() * bresid.Norm2()) / (N - ncol);
+            this.varcoef = Matrix.crossprod(Pf, X_tilda).Inverse * bresvar;
             this.std = SQRT(Matrix.Diag(varcoef));
             tstat = Tvalue(this.beta, this.std);
-            pval = Pvalue(tstat, Convert.ToDouble(df));
+            pval = Pvalue(tstat, df);
             double[] y1 = new double[bufbresid.Rows];
-            double[] x1 = new double[X_tilda.Rows];
+            double[] x1 = new double[Y_tilda.Rows];
             for (i1 = 0; i1 < bufbresid.Rows; i1++)
             {
                 y1[i1] = bufbresid.array[i1][0];
             }
-            for (i1 = 0; i1 < X_tilda.Rows; i1++)
+            for (i1 = 0; i1 < Y_tilda.Rows; i1++)
             {
-                x1[i1] = X_tilda.array[i1][0];
+                x1[i1] = Y_tilda.array[i1][0];
             }
 
             cor = new Correlation(y1, x1);
