@@ -7,9 +7,7 @@ namespace NRaphson
     {
         public   double Logistic(double x)
         {
-            double tstr = (double)1 / (1 + Math.Exp(-(x)));
-
-            return tstr;
+            return 1 / (1 + Math.Exp(-x));
         }
 
     }

@@ -175,8 +175,7 @@ namespace NRaphson
 
                   }
                   stats = new TahaDescriptiveStat(NewArray);
-                  double  criteria1 = stats.max(NewArray);
-                  criteria=criteria1;
+                  criteria = stats.max(NewArray);
                    for (int i = 0; i < beta.Length; i++)
                   {
                       beta[i] += Solved_Matrix[i];
