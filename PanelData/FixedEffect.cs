@@ -74,8 +74,7 @@ namespace PanelData.FixedEffect
             //------------------------------------------------------------------
             //          Regression with Within transformation
             //------------------------------------------------------------------
-            double vtt = Convert.ToDouble(T);
-            double value = 1.0 / vtt;
+            double value = 1.0 / T;
 
             Matrix WIN = I(N);
             Matrix Wn = new Matrix(T, T);
@@ -306,7 +305,6 @@ namespace PanelData.FixedEffect
         {
             get
             {
-                double dff = p;
                 double dfr = n - p - 1;
                 Fisher fs = new Fisher();
                 return fs.PValue(Fstat, p, dfr);
@@ -317,8 +315,7 @@ namespace PanelData.FixedEffect
         {
             get
             {
-                double fff = (Sse - sse) / (N - 1) / (sse / (N * T - N - p + 1));
-                return fff;
+                return (Sse - sse) / (N - 1) / (sse / (N * T - N - p + 1));
             }
         }
 

@@ -68,8 +68,7 @@ namespace PanelData.RandomEffect
             //------------------------------------------------------------------
             //          Regression with Within transformation
             //------------------------------------------------------------------
-            double vtt = Convert.ToDouble(T);
-            double value = 1.0 / vtt;
+            double value = 1.0 / T;
 
             Matrix WIN = I(N);
             Matrix Wn = new Matrix(T, T);
@@ -137,14 +136,9 @@ namespace PanelData.RandomEffect
             sse = residu.Norm2() * residu.Norm2();
             exp = (p - 1) * (T * sigmau + sigmav);
             sst = exp + sse;
-            sr = sse / (n - p); ;
+            sr = sse / (n - p);
 
-            double fd = exp / (p - 1.0);
-
-            Matrix pr1 = XQ * ss;
-            Matrix pr2 = XQ1 + pr1;
-
-            XP = (pr2).Inverse * sigmav;
+            XP = (XQ1 + XQ * ss).Inverse * sigmav;
 
             xqre = xix * vare;
         }
@@ -395,8 +389,7 @@ namespace PanelData.RandomEffect
         {
             get
             {
-                Matrix vcovr = Stdfx - Stdre;
-                return vcovr;
+                return Stdfx - Stdre;
             }
         }
 
@@ -416,8 +409,7 @@ namespace PanelData.RandomEffect
             {
                 double dfht = p - 1;
                 ChiSquare chtest = new ChiSquare(dfht);
-                double htpv = chtest.PValue(HusmanTest);
-                return htpv;
+                return chtest.PValue(HusmanTest);
             }
         }
 
@@ -428,8 +420,7 @@ namespace PanelData.RandomEffect
                 double dff = p - 1;
                 double dfr = n - p;
                 Fisher fs = new Fisher();
-                double fpv = fs.PValue(Fstat, dff, dfr);
-                return fpv;
+                return fs.PValue(Fstat, dff, dfr);
             }
         }
     }
