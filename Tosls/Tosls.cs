@@ -5,7 +5,7 @@ namespace Tosls
     using TahaStatMatrix;
 
     /// <summary>
-    /// Themethode des tosls
+    /// La methode des tosls
     /// </summary>
     public class Tosls
     {
